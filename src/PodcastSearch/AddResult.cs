@@ -1,0 +1,7 @@
+namespace PodcastSearch {
+    enum AddResult{
+        AddedOK,
+        AlreadyPresent,
+        SomethingWentWrong
+    }
+}
