@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web;
+using System.Xml;
+using Xunit;
+
+namespace PodcastSearch.Tests {
+    public class PodcatcherTests : IDisposable {
+        private readonly string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public PodcatcherTests() {
+            // The podcatcher's list lies under the user's application data, which is XDG_CONFIG_HOME here.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Folder, "config")).FullName);
+            Assert.StartsWith(Folder, Podcatcher.PodcastFilePath());
+        }
+
+        public void Dispose() {
+            Directory.Delete(Folder, true);
+        }
+
+        [Fact]
+        public void AddFeedToPodcastsAddsANewFeedOnce() {
+            string PodcastFile = Podcatcher.PodcastFilePath();
+            File.WriteAllText(PodcastFile, "<podcasts><podcast><name>Old</name><url>http://old.example/feed</url><subscribed>true</subscribed></podcast></podcasts>");
+
+            Assert.Equal(AddResult.AddedOK, Podcatcher.AddFeedToPodcasts("New", "http://new.example/feed"));
+            var Podcasts = new XmlDocument();
+            Podcasts.Load(PodcastFile);
+            XmlNodeList Entries = Podcasts.DocumentElement.SelectNodes("podcast");
+            Assert.Equal(2, Entries.Count);
+            Assert.Equal("Old", Entries[0]["name"].InnerText);
+            Assert.Equal("New", Entries[1]["name"].InnerText);
+            Assert.Equal("http://new.example/feed", Entries[1]["url"].InnerText);
+            Assert.Equal("false", Entries[1]["subscribed"].InnerText);
+
+            string Saved = File.ReadAllText(PodcastFile);
+            Assert.Equal(AddResult.AlreadyPresent, Podcatcher.AddFeedToPodcasts("New again", "http://new.example/feed"));
+            Assert.Equal(Saved, File.ReadAllText(PodcastFile));
+        }
+
+        [Fact]
+        public async Task UpdateDirectoryTellsTheDirectoryOfTheFeed() {
+            var Listener = new TcpListener(IPAddress.Loopback, 0);
+            Listener.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)Listener.LocalEndpoint).Port);
+            Task<string> RequestLine = Task.Run(() => {
+                using (TcpClient Client = Listener.AcceptTcpClient()) {
+                    NetworkStream Stream = Client.GetStream();
+                    string Line = new StreamReader(Stream).ReadLine();
+                    byte[] Reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    Stream.Write(Reply, 0, Reply.Length);
+                    return Line;
+                }
+            });
+
+            Podcatcher.UpdateDirectory("http://feeds.example/show?id=1&format=rss", "Tom & Jerry");
+            Listener.Stop();
+
+            var Asked = new Uri((await RequestLine).Split(' ')[1]);
+            Assert.Equal("http://data.podcastdirectory.example/newPodcast.php", Asked.GetLeftPart(UriPartial.Path));
+            var Query = HttpUtility.ParseQueryString(Asked.Query);
+            Assert.Equal("Tom & Jerry", Query["title"]);
+            Assert.Equal("http://feeds.example/show?id=1&format=rss", Query["url"]);
+            Assert.Equal("en", Query["language"]);
+        }
+    }
+}
