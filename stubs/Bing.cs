@@ -3,7 +3,8 @@
 // environment variable BING_SEARCH_INDEX to a UTF-8 text file with one web page a line, as
 // title<TAB>url. A line matches when every word of the query appears in its title or url,
 // ignoring case; results come in the file's order. With no index set there are no results.
-// The service root, the credentials and the search options are ignored.
+// The query options $skip and $top skip that many matching lines and return at most that many;
+// the service root, the credentials and the other search options are ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,9 +31,17 @@ namespace Bing {
 
     public class WebQuery {
         private readonly string Query;
+        private int Skip;
+        private int Top = int.MaxValue;
 
         public WebQuery(string query) {
             Query = query;
+        }
+
+        public WebQuery AddQueryOption(string name, object value) {
+            if (name == "$skip") Skip = Convert.ToInt32(value);
+            if (name == "$top") Top = Convert.ToInt32(value);
+            return this;
         }
 
         public IEnumerable<WebResult> Execute() {
@@ -46,7 +55,7 @@ namespace Bing {
                     results.Add(new WebResult { Title = fields[0], Url = fields[1] });
                 }
             }
-            return results;
+            return results.Skip(Skip).Take(Top).ToList();
         }
     }
 }

@@ -144,7 +144,7 @@ namespace PodcastSearch {
             Bing.BingSearchContainer bingContainer = new Bing.BingSearchContainer(new Uri(serviceRoot));
             string accountKey = "YOUR_BING_ACCOUNT_KEY";
             bingContainer.Credentials = new NetworkCredential(accountKey, accountKey);
-            var webQuery = bingContainer.Web(Query, null, null, null, null, null, null, "FEED");
+            var webQuery = bingContainer.Web(Query, null, null, null, null, null, null, "FEED").AddQueryOption("$top", 15).AddQueryOption("$skip", App.StartResultsAt);
             var webResults = webQuery.Execute();
             Items = new List<PodcastItem>();
 
@@ -172,6 +172,7 @@ namespace PodcastSearch {
                 }
                 i++;
             }
+            if (NumResults == 15) Items.Add(new PodcastItem(null));
         }
 
         private void lstResults_KeyDown(object sender, KeyEventArgs e){
