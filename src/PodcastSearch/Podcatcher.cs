@@ -7,31 +7,36 @@ using System.Xml;
 namespace PodcastSearch {
     class Podcatcher {
         public static AddResult AddFeedToPodcasts(string name, string URL) {
-            XmlDocument SearchResults = new XmlDocument();
-            SearchResults.XmlResolver = null;
-            SearchResults.Load(PodcastFilePath());
-            int Matches = 0;
-            foreach (XmlNode UrlNode in SearchResults.DocumentElement.SelectNodes("podcast/url")) {
-                if (UrlNode.InnerText == URL) Matches++;
-            }
-            if (Matches == 0) {
+            try{
+                XmlDocument SearchResults = new XmlDocument();
+                SearchResults.XmlResolver = null;
+                SearchResults.Load(PodcastFilePath());
+                int Matches = 0;
+                foreach (XmlNode UrlNode in SearchResults.DocumentElement.SelectNodes("podcast/url")) {
+                    if (UrlNode.InnerText == URL) Matches++;
+                }
+                if (Matches == 0) {
 
-                XmlNode Podcast = SearchResults.CreateNode(XmlNodeType.Element, "podcast", "");
-                XmlNode Name = SearchResults.CreateNode(XmlNodeType.Element, "name", "");
-                Name.InnerText = name;
-                Podcast.AppendChild(Name);
-                Name = SearchResults.CreateNode(XmlNodeType.Element, "url", "");
-                Name.InnerText = URL;
-                Podcast.AppendChild(Name);
-                Name = SearchResults.CreateNode(XmlNodeType.Element, "subscribed", "");
-                Name.InnerText = "false";
-                Podcast.AppendChild(Name);
+                    XmlNode Podcast = SearchResults.CreateNode(XmlNodeType.Element, "podcast", "");
+                    XmlNode Name = SearchResults.CreateNode(XmlNodeType.Element, "name", "");
+                    Name.InnerText = name;
+                    Podcast.AppendChild(Name);
+                    Name = SearchResults.CreateNode(XmlNodeType.Element, "url", "");
+                    Name.InnerText = URL;
+                    Podcast.AppendChild(Name);
+                    Name = SearchResults.CreateNode(XmlNodeType.Element, "subscribed", "");
+                    Name.InnerText = "false";
+                    Podcast.AppendChild(Name);
 
-                SearchResults.DocumentElement.AppendChild(Podcast);
-                SearchResults.Save(PodcastFilePath());
-                return AddResult.AddedOK;
-            }
-            return AddResult.AlreadyPresent;
+                    SearchResults.DocumentElement.AppendChild(Podcast);
+                    SearchResults.Save(PodcastFilePath());
+                    return AddResult.AddedOK;
+                }
+                return AddResult.AlreadyPresent;
+                }
+            catch{
+                return AddResult.SomethingWentWrong;
+                }
             
         }
 

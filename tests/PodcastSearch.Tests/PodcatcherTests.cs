@@ -43,6 +43,12 @@ namespace PodcastSearch.Tests {
         }
 
         [Fact]
+        public void AddFeedToPodcastsWithNoListSaysSomethingWentWrong() {
+            Assert.Equal(AddResult.SomethingWentWrong, Podcatcher.AddFeedToPodcasts("New", "http://new.example/feed"));
+            Assert.False(File.Exists(Podcatcher.PodcastFilePath()));
+        }
+
+        [Fact]
         public async Task UpdateDirectoryTellsTheDirectoryOfTheFeed() {
             var Listener = new TcpListener(IPAddress.Loopback, 0);
             Listener.Start();
