@@ -115,7 +115,10 @@ namespace PodcastSearch {
             
             Cursor = Cursors.Arrow;
             
-            if (lstResults.Items.Count == 0){
+            if (e.Error != null){
+                MessageBox.Show("Something went wrong!");
+            }
+            else if (lstResults.Items.Count == 0){
                 MessageBox.Show("No results for '" + txtSearch.Text + "'");
             }
             else{
@@ -140,13 +143,13 @@ namespace PodcastSearch {
 
         void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
+            Items = new List<PodcastItem>();
             string serviceRoot = "https://api.datamarket.azure.com/Bing/Search";
             Bing.BingSearchContainer bingContainer = new Bing.BingSearchContainer(new Uri(serviceRoot));
             string accountKey = "YOUR_BING_ACCOUNT_KEY";
             bingContainer.Credentials = new NetworkCredential(accountKey, accountKey);
             var webQuery = bingContainer.Web(Query, null, null, null, null, null, null, "FEED").AddQueryOption("$top", 15).AddQueryOption("$skip", App.StartResultsAt);
             var webResults = webQuery.Execute();
-            Items = new List<PodcastItem>();
 
             List<Bing.WebResult> results = webResults.ToList();
             int i = 0;
