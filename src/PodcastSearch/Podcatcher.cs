@@ -44,6 +44,7 @@ namespace PodcastSearch {
             try{
                 HttpWebRequest Request = (HttpWebRequest)WebRequest.Create("http://data.podcastdirectory.example/newPodcast.php?title=" + HttpUtility.UrlEncode(title) + "&url=" + HttpUtility.UrlEncode(URL) + "&language=en");
                 WebResponse Response = Request.GetResponse();
+                Response.Close();
                 }
             catch{
                 //do nothing

@@ -49,29 +49,39 @@ namespace PodcastSearch.Tests {
         }
 
         [Fact]
-        public async Task UpdateDirectoryTellsTheDirectoryOfTheFeed() {
+        public async Task UpdateDirectoryTellsTheDirectoryOfEachFeed() {
             var Listener = new TcpListener(IPAddress.Loopback, 0);
             Listener.Start();
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)Listener.LocalEndpoint).Port);
-            Task<string> RequestLine = Task.Run(() => {
+            Task<string[]> RequestLines = Task.Run(() => {
                 using (TcpClient Client = Listener.AcceptTcpClient()) {
                     NetworkStream Stream = Client.GetStream();
-                    string Line = new StreamReader(Stream).ReadLine();
-                    byte[] Reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                    Stream.Write(Reply, 0, Reply.Length);
-                    return Line;
+                    Stream.ReadTimeout = 10000;
+                    var Reader = new StreamReader(Stream);
+                    var Lines = new string[2];
+                    for (int i = 0; i < 2; i++) {
+                        Lines[i] = Reader.ReadLine();
+                        while (Reader.ReadLine() != "") { }
+                        byte[] Reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nOK");
+                        Stream.Write(Reply, 0, Reply.Length);
+                    }
+                    return Lines;
                 }
             });
 
             Podcatcher.UpdateDirectory("http://feeds.example/show?id=1&format=rss", "Tom & Jerry");
+            // The first notice must give its connection back: the second can only go out on it.
             Listener.Stop();
+            Podcatcher.UpdateDirectory("http://feeds.example/other", "Other");
 
-            var Asked = new Uri((await RequestLine).Split(' ')[1]);
+            string[] Lines = await RequestLines;
+            var Asked = new Uri(Lines[0].Split(' ')[1]);
             Assert.Equal("http://data.podcastdirectory.example/newPodcast.php", Asked.GetLeftPart(UriPartial.Path));
             var Query = HttpUtility.ParseQueryString(Asked.Query);
             Assert.Equal("Tom & Jerry", Query["title"]);
             Assert.Equal("http://feeds.example/show?id=1&format=rss", Query["url"]);
             Assert.Equal("en", Query["language"]);
+            Assert.Equal("Other", HttpUtility.ParseQueryString(new Uri(Lines[1].Split(' ')[1]).Query)["title"]);
         }
     }
 }
