@@ -8,28 +8,28 @@ namespace PodcastSearch {
     class Podcatcher {
         public static AddResult AddFeedToPodcasts(string name, string URL) {
             try{
-                XmlDocument SearchResults = new XmlDocument();
-                SearchResults.XmlResolver = null;
-                SearchResults.Load(PodcastFilePath());
+                XmlDocument Podcasts = new XmlDocument();
+                Podcasts.XmlResolver = null;
+                Podcasts.Load(PodcastFilePath());
                 int Matches = 0;
-                foreach (XmlNode UrlNode in SearchResults.DocumentElement.SelectNodes("podcast/url")) {
+                foreach (XmlNode UrlNode in Podcasts.DocumentElement.SelectNodes("podcast/url")) {
                     if (UrlNode.InnerText == URL) Matches++;
                 }
                 if (Matches == 0) {
 
-                    XmlNode Podcast = SearchResults.CreateNode(XmlNodeType.Element, "podcast", "");
-                    XmlNode Name = SearchResults.CreateNode(XmlNodeType.Element, "name", "");
-                    Name.InnerText = name;
-                    Podcast.AppendChild(Name);
-                    Name = SearchResults.CreateNode(XmlNodeType.Element, "url", "");
-                    Name.InnerText = URL;
-                    Podcast.AppendChild(Name);
-                    Name = SearchResults.CreateNode(XmlNodeType.Element, "subscribed", "");
-                    Name.InnerText = "false";
-                    Podcast.AppendChild(Name);
+                    XmlNode Podcast = Podcasts.CreateNode(XmlNodeType.Element, "podcast", "");
+                    XmlNode Field = Podcasts.CreateNode(XmlNodeType.Element, "name", "");
+                    Field.InnerText = name;
+                    Podcast.AppendChild(Field);
+                    Field = Podcasts.CreateNode(XmlNodeType.Element, "url", "");
+                    Field.InnerText = URL;
+                    Podcast.AppendChild(Field);
+                    Field = Podcasts.CreateNode(XmlNodeType.Element, "subscribed", "");
+                    Field.InnerText = "false";
+                    Podcast.AppendChild(Field);
 
-                    SearchResults.DocumentElement.AppendChild(Podcast);
-                    SearchResults.Save(PodcastFilePath());
+                    Podcasts.DocumentElement.AppendChild(Podcast);
+                    Podcasts.Save(PodcastFilePath());
                     return AddResult.AddedOK;
                 }
                 return AddResult.AlreadyPresent;
