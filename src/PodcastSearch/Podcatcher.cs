@@ -42,7 +42,7 @@ namespace PodcastSearch {
 
         public static void UpdateDirectory(string URL, string title){
             try{
-                HttpWebRequest Request = (HttpWebRequest)WebRequest.Create("http://data.podcastdirectory.example/newPodcast.php?title=" + HttpUtility.UrlEncode(title) + "&url=" + HttpUtility.UrlEncode(URL) + "&language=en");
+                WebRequest Request = WebRequest.Create("http://data.podcastdirectory.example/newPodcast.php?title=" + HttpUtility.UrlEncode(title) + "&url=" + HttpUtility.UrlEncode(URL) + "&language=en");
                 WebResponse Response = Request.GetResponse();
                 Response.Close();
                 }
