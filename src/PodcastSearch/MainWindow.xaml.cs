@@ -163,8 +163,8 @@ namespace PodcastSearch {
                     WebResponse Response = Request.GetResponse();
                     Stream ResponseStream = Response.GetResponseStream();
                     StreamReader Reader = new StreamReader(ResponseStream);
-                    string Result = Reader.ReadToEnd();
-                    if (Result.ToUpperInvariant().Contains("ENCLOSURE")){
+                    string Feed = Reader.ReadToEnd();
+                    if (Feed.ToUpperInvariant().Contains("ENCLOSURE")){
                         var Item = new PodcastItem(result);
                         Podcatcher.UpdateDirectory(Item.Url, Item.Name);
                         Items.Add(Item);
